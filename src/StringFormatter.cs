@@ -147,8 +147,8 @@ namespace Genesis.Localization
         }
 
         /// <summary>
-        /// A doubled quote adds one quote. After the closing quote, text up to a finish character
-        /// is skipped.
+        /// Inside the quotes every character is text, and a doubled quote adds one quote. After the
+        /// closing quote, text up to a finish character is skipped.
         /// </summary>
         private String ReadString(ref Int32 i, String initialValue, String finish)
         {
@@ -176,7 +176,7 @@ namespace Genesis.Localization
                     str.Append(c);
                 }
             }
-            while (!finish.Contains(c));
+            while (true);
             return str.ToString();
         }
 

@@ -9,15 +9,19 @@ namespace Genesis.Localization.Tests
     static class Packs
     {
         /// <summary>
-        /// Writes folder with a localization.info for culture under basePath, a new temporary
-        /// folder when it is null, and returns basePath.
+        /// Writes folder under basePath, a new temporary folder when it is null, with a
+        /// localization.info for culture, a strings.xml holding items and, unless library is false,
+        /// the example's package.dll. Returns basePath.
         /// </summary>
-        public static String Write(String basePath, String folder, String culture)
+        public static String Write(String basePath, String folder, String culture, String items = "", Boolean library = true)
         {
             basePath = basePath ?? Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var path = Directory.CreateDirectory(Path.Combine(basePath, folder)).FullName;
             File.WriteAllText(Path.Combine(path, "localization.info"),
                 String.Format("<LocalizationInfo><Name>{0}</Name><Culture>{0}</Culture></LocalizationInfo>", culture));
+            File.WriteAllText(Path.Combine(path, "strings.xml"), "<Strings>" + items + "</Strings>");
+            if (library)
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pack", "package.dll"), Path.Combine(path, "package.dll"));
             return basePath;
         }
     }
