@@ -213,8 +213,8 @@ namespace Genesis.Localization
         public virtual void InjectFormatterFunction(Delegate @delegate, params String[] aliases)
         {
             // Only the aliases are registered, not the method name. The delegate's own Target is
-            // not passed on.
-            InjectFormatterFunction(@delegate.Method, null, false, aliases);
+            // passed on, so a delegate to an instance method or a lambda can be called.
+            InjectFormatterFunction(@delegate.Method, @delegate.Target, false, aliases);
         }
 
         public String this[String key]

@@ -21,5 +21,13 @@ namespace Genesis.Localization.Tests
             Assert.Equal("A)B", package.GetFormattedString("%Upper(\"a)b\")%"));
             Assert.Equal("say \"hi\"", package.GetFormattedString("%Lower(\"SAY \"\"HI\"\"\")%"));
         }
+
+        [Fact]
+        public void InjectedLambdaIsCalledOnItsTarget()
+        {
+            package.InjectFormatterFunction(new Func<String, String>(s => s + "!"), "Bang");
+
+            Assert.Equal("hi!", package.GetFormattedString("%Bang(\"hi\")%"));
+        }
     }
 }
