@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Xunit;
+
+// Packs are loaded into AppDomains and unloaded one test at a time, as a host does.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Genesis.Localization.Tests
 {
