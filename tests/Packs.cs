@@ -13,13 +13,13 @@ namespace Genesis.Localization.Tests
     static class Packs
     {
         /// <summary>
-        /// Writes folder under basePath, a new temporary folder when it is null, with a
+        /// Writes folder under basePath, a new folder in the test output when it is null, with a
         /// localization.info for culture, a strings.xml holding items and, unless library is false,
         /// the example's package.dll. Returns basePath.
         /// </summary>
         public static String Write(String basePath, String folder, String culture, String items = "", Boolean library = true)
         {
-            basePath = basePath ?? Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            basePath = basePath ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "packs", Path.GetRandomFileName());
             var path = Directory.CreateDirectory(Path.Combine(basePath, folder)).FullName;
             File.WriteAllText(Path.Combine(path, "localization.info"),
                 String.Format("<LocalizationInfo><Name>{0}</Name><Culture>{0}</Culture></LocalizationInfo>", culture));
