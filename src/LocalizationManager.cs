@@ -110,13 +110,14 @@ namespace Genesis.Localization
                 pkgObj.Initialize();
                 pkgObj.Load();
 
-                // The descriptor changes only after every step succeeds. On any failure both stay
-                // null and the exception is rethrown.
+                // The descriptor changes only after every step succeeds. On any failure the new
+                // domain is unloaded, both stay null and the exception is rethrown.
                 desc.Domain = domain;
                 desc.Package = pkgObj;
             }
             catch
             {
+                AppDomain.Unload(domain);
                 desc.Domain = null;
                 desc.Package = null;
                 throw;

@@ -9,6 +9,16 @@ namespace Genesis.Localization.Tests
 {
     public class LocalizationManagerTests
     {
+        private class DomainRecordingManager : LocalizationManager
+        {
+            public AppDomain LastDomain;
+
+            protected override AppDomain CreateDomain()
+            {
+                return LastDomain = base.CreateDomain();
+            }
+        }
+
         [Fact]
         public void DetectAllLocalizationsFindsEveryPackWhateverTheCase()
         {
@@ -62,7 +72,7 @@ namespace Genesis.Localization.Tests
         public void LoadCreatesThePackageInItsOwnDomainOnce()
         {
             var basePath = Packs.Write(Packs.Write(null, "en", "en-US", "<Item key=\"hello\">Hello</Item>"), "ru", "ru-RU", library: false);
-            var manager = new LocalizationManager { BasePath = basePath };
+            var manager = new DomainRecordingManager { BasePath = basePath };
             manager.DetectAllLocalizations();
 
             var package = manager.Load("EN-us");
@@ -75,6 +85,7 @@ namespace Genesis.Localization.Tests
             Assert.Null(manager.Load("fr-FR"));
             Assert.Throws<LocalizationException>(() => manager.Load("ru-RU"));
             Assert.False(manager["ru-RU"].IsLoaded);
+            Assert.Throws<AppDomainUnloadedException>(() => manager.LastDomain.GetAssemblies());
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Genesis.Localization.Tests
 {
+    [Localizable]
     [LocalizableClass("Title")]
     [LocalizableClass("Caption", "caption")]
     public class Window

@@ -112,6 +112,9 @@ namespace Genesis.Localization.Mappings
                     else
                     {
                         LocalizableAttribute lattr = attr as LocalizableAttribute;
+                        // A plain marker on the class names no member to write, so it is skipped.
+                        if (member == null)
+                            continue;
                         a_member = member;
                         keyObject = lattr.AutoMapping || lattr.Key == null
                             ? string.Format("{0}.{1}", type.FullName, a_member.Name)
