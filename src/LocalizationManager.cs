@@ -186,6 +186,9 @@ namespace Genesis.Localization
 
         public virtual void DetectAllLocalizations()
         {
+            // Loaded packages are unloaded first, as their descriptors are dropped here.
+            foreach (var culture in _localizations.Keys.ToList())
+                Unload(culture);
             _localizations.Clear();
 
             try

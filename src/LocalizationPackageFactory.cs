@@ -63,24 +63,30 @@ namespace Genesis.Localization
                 (s, e) => OnReflectionOnlyResolve(e, directory);
 
             AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += resolveFunc;
-
-            // Expects package.dll to be the first reflection-only assembly. LoadAssembly runs just
-            // before this in a fresh domain.
-            var mainAssembly = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().First();
-
-            // GetTypes triggers the resolve handler for this library, which sets packageType. The
-            // first non-abstract subclass found is used.
-            foreach (var type in mainAssembly.GetTypes())
+            try
             {
-                if (!type.IsAbstract && packageType.IsAssignableFrom(type))
+                // Expects package.dll to be the first reflection-only assembly. LoadAssembly runs
+                // just before this in a fresh domain.
+                var mainAssembly = AppDomain.CurrentDomain.ReflectionOnlyGetAssemblies().First();
+
+                // GetTypes triggers the resolve handler for this library, which sets packageType.
+                // The first non-abstract subclass found is used.
+                foreach (var type in mainAssembly.GetTypes())
                 {
-                    pkgType = type;
-                    break;
+                    if (!type.IsAbstract && packageType != null && packageType.IsAssignableFrom(type))
+                    {
+                        pkgType = type;
+                        break;
+                    }
                 }
             }
+            finally
+            {
+                AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= resolveFunc;
+            }
 
-            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= resolveFunc;
-
+            if (pkgType == null)
+                throw new LocalizationException("Класс пакета локализации не найден");
             return pkgType.FullName;
         }
 
