@@ -46,10 +46,10 @@ namespace Genesis.Localization
                 // Parameters {5, "a", "b"} become args {5, {"a", "b"}}. Parameters need at least
                 // _paramsIndex items, or Array.Copy throws.
                 var args = new object[_paramsIndex + 1];
-                var _params = new object[parameters.Length - _paramsIndex];
+                var paramsArray = new object[parameters.Length - _paramsIndex];
                 Array.Copy(parameters, 0, args, 0, _paramsIndex);
-                Array.Copy(parameters, _paramsIndex, _params, 0, _params.Length);
-                args[_paramsIndex] = _params;
+                Array.Copy(parameters, _paramsIndex, paramsArray, 0, paramsArray.Length);
+                args[_paramsIndex] = paramsArray;
                 return _method.Invoke(_target, args);
             }
             else
@@ -68,12 +68,12 @@ namespace Genesis.Localization
                              _method = method,
                              _target = target
                          };
-            var param = typeof(ParamArrayAttribute);
+            var paramArrayType = typeof(ParamArrayAttribute);
             var i = 0;
             foreach (var p in method.GetParameters())
             {
                 // Only the first parameter marked params is recorded, and the search stops there.
-                if (p.GetCustomAttributes(param, false).Length > 0)
+                if (p.GetCustomAttributes(paramArrayType, false).Length > 0)
                 {
                     fd._paramsIndex = i;
                     break;

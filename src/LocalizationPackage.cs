@@ -18,7 +18,7 @@ namespace Genesis.Localization
         /// <summary>
         /// Save flushes the writer after every 1000 items.
         /// </summary>
-        private const int WRITEMASK = 1000;
+        private const int FLUSH_INTERVAL = 1000;
 
         protected Hashtable _hash;
         protected Hashtable _funcs;
@@ -401,7 +401,7 @@ namespace Genesis.Localization
                     // Null values from missed lookups are written as empty text.
                     writer.WriteValue(e.Value ?? "");
                     writer.WriteEndElement();
-                    if (++writeCounter == WRITEMASK)
+                    if (++writeCounter == FLUSH_INTERVAL)
                     {
                         writer.Flush();
                         writeCounter = 0;

@@ -128,17 +128,17 @@ namespace Genesis.Localization
         private Int32 ReadNumber(ref Int32 i, Int32 initialValue, String finish)
         {
             var n = initialValue;
-            var even = true;
+            var inDigits = true;
             Char c;
             do
             {
                 c = format[++i];
-                if (even)
+                if (inDigits)
                 {
                     if (digits.Contains(c))
                         n = n * 10 + (c - '0');
                     else
-                        even = false;
+                        inDigits = false;
                 }
             }
             while (!finish.Contains(c));

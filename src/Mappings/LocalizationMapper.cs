@@ -72,7 +72,7 @@ namespace Genesis.Localization.Mappings
                 MemberInfo member = item.Item1;
                 foreach (LocalizableAttribute attr in item.Item2)
                 {
-                    MemberInfo a_member;
+                    MemberInfo targetMember;
                     object parent, keyObject;
                     if (attr is LocalizableClassAttribute)
                     {
@@ -81,7 +81,7 @@ namespace Genesis.Localization.Mappings
                         {
                             // A Field name with no matching member is skipped silently rather than
                             // reported.
-                            if ((a_member = type.GetMember(cattr.Field, MemberTypes.Field | MemberTypes.Property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault()) == null)
+                            if ((targetMember = type.GetMember(cattr.Field, MemberTypes.Field | MemberTypes.Property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault()) == null)
                                 continue;
                             // Auto keys have the form "Full.Type.Name.Field", for example
                             // "App.MainForm.Text".
@@ -98,8 +98,8 @@ namespace Genesis.Localization.Mappings
                             parent = GetMemberValue(value, member);
                             if (parent == null)
                                 continue;
-                            a_member = parent.GetType().GetMember(cattr.Field, MemberTypes.Field | MemberTypes.Property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault();
-                            if (a_member == null)
+                            targetMember = parent.GetType().GetMember(cattr.Field, MemberTypes.Field | MemberTypes.Property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault();
+                            if (targetMember == null)
                                 continue;
                             // The key is built from the outer type, as in
                             // "App.MainForm.okButton_Text", so two nested objects of the same type
@@ -115,9 +115,9 @@ namespace Genesis.Localization.Mappings
                         // A plain marker on the class names no member to write, so it is skipped.
                         if (member == null)
                             continue;
-                        a_member = member;
+                        targetMember = member;
                         keyObject = lattr.AutoMapping || lattr.Key == null
-                            ? string.Format("{0}.{1}", type.FullName, a_member.Name)
+                            ? string.Format("{0}.{1}", type.FullName, targetMember.Name)
                             : lattr.Key;
                         parent = value;
                     }
@@ -129,10 +129,10 @@ namespace Genesis.Localization.Mappings
                     else
                         resVal = Current[(int) keyObject] ?? NullValue;
                     // The target member must accept a string, or SetValue throws.
-                    if (a_member.MemberType == MemberTypes.Field)
-                        (a_member as FieldInfo).SetValue(parent, resVal);
+                    if (targetMember.MemberType == MemberTypes.Field)
+                        (targetMember as FieldInfo).SetValue(parent, resVal);
                     else
-                        (a_member as PropertyInfo).SetValue(parent, resVal, null);
+                        (targetMember as PropertyInfo).SetValue(parent, resVal, null);
                 }
             }
         }
