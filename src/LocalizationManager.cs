@@ -76,8 +76,7 @@ namespace Genesis.Localization
 
             // The child domain gets the host's evidence and base directory, so both probe the same
             // folder.
-            var domain = AppDomain.CreateDomain(DomainName, evidence, setup);
-            return domain;
+            return AppDomain.CreateDomain(DomainName, evidence, setup);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Genesis.Localization.Tests
                 String.Format("<LocalizationInfo><Name>{0}</Name><Culture>{0}</Culture></LocalizationInfo>", culture));
             File.WriteAllText(Path.Combine(path, "strings.xml"), "<Strings>" + items + "</Strings>");
             if (library)
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pack", "package.dll"), Path.Combine(path, "package.dll"));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pack", "package.dll"), Path.Combine(path, LocalizationDescriptor.LIBRARY_FILENAME));
             return basePath;
         }
     }

@@ -111,14 +111,13 @@ namespace Genesis.Localization.Mappings
                     }
                     else
                     {
-                        LocalizableAttribute lattr = attr as LocalizableAttribute;
                         // A plain marker on the class names no member to write, so it is skipped.
                         if (member == null)
                             continue;
                         targetMember = member;
-                        keyObject = lattr.AutoMapping || lattr.Key == null
+                        keyObject = attr.AutoMapping || attr.Key == null
                             ? string.Format("{0}.{1}", type.FullName, targetMember.Name)
-                            : lattr.Key;
+                            : attr.Key;
                         parent = value;
                     }
                     string resVal;
